@@ -225,7 +225,7 @@ namespace ChromatixFramework
             m_Modules.Add(module);
         }
         /// <summary>
-        /// The registered modules of the given type; the stand-in has no other modules to add.
+        /// The registered modules of the given type; the host's includeAll option is not used here.
         /// </summary>
         public IChromatixModule[] GetModules(ModuleType type, bool includeAll)
         {
