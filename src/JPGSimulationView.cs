@@ -252,9 +252,9 @@ namespace JPGSimulation
 
             Cap(ref y, 0, 255);
 
-            Cap(ref u, 0, 255);
+            Cap(ref u, -255, 255);
 
-            Cap(ref v, 0, 255);
+            Cap(ref v, -255, 255);
         }
 
         private void buttonSim_Click(object sender, RoutedEventArgs e)
@@ -377,6 +377,12 @@ namespace JPGSimulation
 
         private void buttonOpenJPG_Click(object sender, RoutedEventArgs e)
         {
+            if (ChromatixMain.Instance.Project == null && m_jpgSim == null)
+            {
+                ChromatixMain.Log("warning, no project found.");
+                return;
+            }
+
             BindingControls();
             this.Cursor = Cursors.Wait;
 
@@ -426,9 +432,9 @@ namespace JPGSimulation
                                     Gx = 1 / rg;
                                     Gz = 1 / bg;
 
-                                    textBlock_source_R.Text = string.Format("{0:F6}", Gx.ToString());
+                                    textBlock_source_R.Text = string.Format("{0:F6}", Gx);
                                     textBlock_source_G.Text = string.Format("{0:F6}", Gy);
-                                    textBlock_source_B.Text = string.Format("{0:F6}", Gz.ToString());
+                                    textBlock_source_B.Text = string.Format("{0:F6}", Gz);
 
                                     m_jpgSim.SourcetWB.R = Utilities.ConvertToFloat(textBlock_source_R.Text);
                                     m_jpgSim.SourcetWB.G = 1.0f;
@@ -473,6 +479,12 @@ namespace JPGSimulation
 
         private void buttonLoadJPGConfig_Click(object sender, RoutedEventArgs e)
         {
+            if (m_jpgSim == null)
+            {
+                ChromatixMain.Log("warning, no project found.");
+                return;
+            }
+
             Microsoft.Win32.OpenFileDialog dlg = new Microsoft.Win32.OpenFileDialog();
             dlg.Filter = "File (*.*)|*.*";
 
@@ -486,6 +498,12 @@ namespace JPGSimulation
 
         private void buttonLoadProjectConfig_Click(object sender, RoutedEventArgs e)
         {
+            if (m_jpgSim == null)
+            {
+                ChromatixMain.Log("warning, no project found.");
+                return;
+            }
+
             Microsoft.Win32.OpenFileDialog dlg = new Microsoft.Win32.OpenFileDialog();
             dlg.Filter = "File (*.*)|*.*";
 
@@ -502,6 +520,12 @@ namespace JPGSimulation
             bool res = false;
 
             ChromatixMain.Log("simulate...");
+
+            if (ChromatixMain.Instance.Project == null && m_jpgSim == null)
+            {
+                ChromatixMain.Log("warning, no project found.");
+                return;
+            }
 
             if (checkBoxUseJPGConfig.IsChecked == true)
             {
@@ -584,6 +608,7 @@ namespace JPGSimulation
                         {
                             string msg = "faild to create folder " + sim.OutputFolder + ".\r\n" + ex.Message;
                             System.Windows.MessageBox.Show(msg);
+                            return;
                         }
                     }
 
