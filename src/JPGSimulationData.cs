@@ -47,15 +47,15 @@ namespace JPGSimulation
         /// Only a non-null p replaces the stored region parameter; a null p leaves the previous one
         /// in place.
         /// </summary>
-        public void SetCurrentTriggerParameter(Parameter p, int nMajor, int nMinjor, int Patch)
+        public void SetCurrentTriggerParameter(Parameter p, int nMajor, int nMinor, int Patch)
         {
             if (p != null)
             {
                  this.m_RegionParameter = p;
-                if ((nMajor == 1) && (nMinjor == 5) && (Patch == 0))
+                if ((nMajor == 1) && (nMinor == 5) && (Patch == 0))
                 {
                 }
-                else if ((nMajor == 1) && (nMinjor == 6) && (Patch == 0))
+                else if ((nMajor == 1) && (nMinor == 6) && (Patch == 0))
                 {
                 }
             }
@@ -122,7 +122,7 @@ namespace JPGSimulation
         /// creates record A, appends it and makes it current; a later call with "A" reuses that
         /// same record.
         /// </summary>
-        public void SetCurrentTriggerParameter(Parameter p, int nMajor, int nMinjor, int Patch)
+        public void SetCurrentTriggerParameter(Parameter p, int nMajor, int nMinor, int Patch)
         {
             if (p != null)
             {
@@ -134,7 +134,7 @@ namespace JPGSimulation
                         return;
                 }
                 m_RegionData = tempRegionData;
-                m_RegionData.SetCurrentTriggerParameter(p, nMajor, nMinjor, Patch);
+                m_RegionData.SetCurrentTriggerParameter(p, nMajor, nMinor, Patch);
                
             }
         }  
