@@ -352,7 +352,7 @@ namespace JPGSimulation
             }
         }
 
-        public ModuleUtils.ModuleUtilsBlock GetMuduleBlock()
+        public ModuleUtils.ModuleUtilsBlock GetModuleBlock()
         {
             if (m_ModuleUtilBlock == null)
             {
